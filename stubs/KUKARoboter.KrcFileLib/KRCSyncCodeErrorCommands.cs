@@ -48,7 +48,8 @@ namespace KUKARoboter.KrcFileLib.Implementation
             for (int i = 0; i < lines.Length; i++)
             {
                 string code = lines[i].Split(';')[0];
-                if (code.Trim().Length == 0 || code.Trim().StartsWith("&"))
+                string trimmed = code.Trim();
+                if (trimmed.Length == 0 || trimmed.StartsWith("&"))
                 {
                     continue;
                 }
@@ -107,7 +108,7 @@ namespace KUKARoboter.KrcFileLib.Implementation
                 return "";
             }
             string[] words = lines[index].Split(';')[0].ToUpperInvariant()
-                .Split(new[] { ' ', '\t', '(' }, StringSplitOptions.RemoveEmptyEntries);
+                .Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             return skipGlobal && words[0] == "GLOBAL" && words.Length > 1 ? words[1] : words[0];
         }
 
