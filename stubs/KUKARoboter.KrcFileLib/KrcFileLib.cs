@@ -33,8 +33,8 @@ namespace KUKARoboter.KrcFileLib
         }
 
         /// <summary>
-        /// Names the matching files relative to path with \, and lists each module once more under
-        /// its name without extension, before its first file.
+        /// Names the matching files by their full controller path, such as KRC:\R1\A.src, and lists
+        /// each module once more under its name without extension, before its first file.
         /// </summary>
         public static string[] GetFiles(string path, string searchPattern, SearchOption searchOption)
         {
@@ -42,8 +42,8 @@ namespace KUKARoboter.KrcFileLib
             List<string> names = new List<string>();
             foreach (string file in Directory.GetFiles(folder, searchPattern, searchOption))
             {
-                string name = file.Substring(folder.Length).TrimStart(Path.DirectorySeparatorChar)
-                    .Replace(Path.DirectorySeparatorChar, '\\');
+                string name = path.TrimEnd('\\', '/') + "\\" + file.Substring(folder.Length)
+                    .TrimStart(Path.DirectorySeparatorChar).Replace(Path.DirectorySeparatorChar, '\\');
                 string extension = Path.GetExtension(file);
                 if (extension == ".src" || extension == ".dat")
                 {

@@ -434,10 +434,10 @@ namespace SyvaRa
 
             foreach (string fullName in files)
             {
-                // Path.Combine returns the second argument unchanged when it is rooted, so full
-                // names from the listing pass through as they are. A module that fails or has no
-                // errors is skipped and does not stop the loop.
-                List<KUKARoboter.KrcFileLib.ErrorItem> tmpResult = GetErrorsOfModul(Path.Combine(path, fullName));
+                // Path.Combine does not take a drive such as KRC: as rooted, so full names from the
+                // listing, which hold the drive's colon, pass through as they are. A module that
+                // fails or has no errors is skipped and does not stop the loop.
+                List<KUKARoboter.KrcFileLib.ErrorItem> tmpResult = GetErrorsOfModul(fullName.Contains(":") ? fullName : Path.Combine(path, fullName));
                 if (tmpResult != null && tmpResult.Count >= 1)
                 {
                     result.AddRange(tmpResult);
