@@ -178,11 +178,10 @@ namespace PointLoader.ViewModel
         public bool extUsed;
         public bool StatusTurnUsed;
         /// <summary>
-        /// Arguments map by position: i1 to numChar, b1 to isAxis, b2 to extUsed and b3 to
-        /// StatusTurnUsed. Callers must keep this order, because swapping two of the bools still
-        /// compiles.
+        /// Each argument sets the field of its name. Callers must keep the order of the bools,
+        /// because swapping two of them still compiles.
         /// </summary>
-        public SearchStringMove(string p1, string p2, string p3, string p4, string p5, string p6, int i1, bool b1, bool b2, bool b3)
+        public SearchStringMove(string p1, string p2, string p3, string p4, string p5, string p6, int numChar, bool isAxis, bool extUsed, bool statusTurnUsed)
         {
             this.p1 = p1;
             this.p2 = p2;   
@@ -190,10 +189,10 @@ namespace PointLoader.ViewModel
             this.p4 = p4;
             this.p5 = p5;
             this.p6 = p6;
-            this.numChar = i1;
-            this.isAxis = b1;
-            this.extUsed = b2;
-            this.StatusTurnUsed = b3;
+            this.numChar = numChar;
+            this.isAxis = isAxis;
+            this.extUsed = extUsed;
+            this.StatusTurnUsed = statusTurnUsed;
         }
     }
     #endregion
